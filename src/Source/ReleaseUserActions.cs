@@ -6,7 +6,7 @@ namespace RelanceFX;
 public static class ReleaseUserActions
 {
     private static void Validate(NativeRelease release) =>
-        NativeRelease.Parse(JsonSerializer.SerializeToElement(new { release.Version, release.Size, release.Sha256, release.Url }));
+        NativeRelease.Parse(JsonSerializer.SerializeToElement(new { release.Version, release.Size, release.Sha256, release.Url }, JsonSerializerOptions.Web));
 
     private static void Launch(ProcessStartInfo info) => Process.Start(info);
     public static void OpenInBrowser(NativeRelease release, Action<ProcessStartInfo>? launch = null)
