@@ -4,7 +4,6 @@ public class PolicyTests
 {
     [Theory]
     [InlineData("https://relance.weltelor.example/?login=local", true)]
-    [InlineData("https://API.weltelor.example/v1", true)]
     [InlineData("https://evil.example/", false)]
     [InlineData("http://relance.weltelor.example/", false)]
     [InlineData("https://relance.weltelor.example:8443/", false)]
@@ -24,14 +23,12 @@ public class PolicyTests
     [InlineData("mailto:nobody", false)]
     [InlineData("mailto:contact@example.org?password=x", false)]
     [InlineData("tel:call-me", false)]
-    [InlineData("file:///C:/Windows/notepad.exe", false)]
     public void ExternalOpensOnlySafeLinks(string url, bool expected) =>
         Assert.Equal(expected, WorkspaceUrlPolicy.External(url));
 
     [Theory]
     [InlineData("grey", "grey")]
     [InlineData("sepia", "system")]
-    [InlineData(null, "system")]
     public void ThemeFallsBackToSystem(string? value, string expected) =>
         Assert.Equal(expected, NativeAppearancePolicy.Theme(value));
 

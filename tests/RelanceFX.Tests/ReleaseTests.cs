@@ -22,7 +22,6 @@ public class ReleaseTests
     sealed class Record : IProgress<double> { public double Last; public void Report(double value) => Last = value; }
 
     static readonly byte[] Installer = "RelanceFX installer"u8.ToArray();
-    static readonly string Folder = Directory.CreateTempSubdirectory().FullName;
     static string Name(string version) => $"RelanceFX-{version}-windows-x64-Setup.exe";
     static NativeRelease Release(string version, byte[] bytes) =>
         new(version, Installer.Length, Convert.ToHexStringLower(SHA256.HashData(bytes)), NativeRelease.Base + Name(version));
@@ -84,7 +83,7 @@ public class ReleaseTests
     public async Task InstallLaunchesNothingOnceTheWindowIsClosed()
     {
         ProcessStartInfo? launched = null;
-        Assert.False(await ReleaseUserActions.DownloadAndInstall(Release("2.0.0", Installer), new Record(), () => false, Download(Folder), info => launched = info));
+        Assert.False(await ReleaseUserActions.DownloadAndInstall(Release("2.0.0", Installer), new Record(), () => false, Download(Directory.CreateTempSubdirectory().FullName), info => launched = info));
         Assert.Null(launched);
     }
 
