@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
+using System.Windows;
 using System.Windows.Interop;
-using MediaWindow = System.Windows.Window;
 
 namespace RelanceFX;
 
@@ -20,7 +20,7 @@ public static class NativeWindowIdentity
         SetCurrentProcessExplicitAppUserModelID(AppId);
     }
 
-    public static void Attach(MediaWindow window)
+    public static void Attach(Window window)
     {
         Action apply = () => Apply(window);
         window.SourceInitialized += (_, _) => apply();
@@ -30,7 +30,7 @@ public static class NativeWindowIdentity
         window.Closed += (_, _) => NativeTheme.Changed -= apply;
     }
 
-    private static void Apply(MediaWindow window)
+    private static void Apply(Window window)
     {
         var handle = new WindowInteropHelper(window).Handle;
         if (handle == IntPtr.Zero) return;
